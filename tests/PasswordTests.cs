@@ -10,12 +10,18 @@ public class PasswordTests
 
     private static void Join(ulong steamId) => ZNet.Join(OnlineBackendType.Steamworks, steamId);
 
+    // 加入服务器、服务器要密码、玩家输入
+    private static void TypeFor(ulong steamId, string pwd)
+    {
+        Join(steamId);
+        Game.Handshake();
+        Game.Type(pwd);
+    }
+
     [Fact]
     public void TypedPassword_IsStoredObfuscatedUnderTheServersKey()
     {
-        Join(76561198000000011);
-        Game.Handshake();
-        Game.Type("hunter2");
+        TypeFor(76561198000000011, "hunter2");
 
         string json = File.ReadAllText(PasswordStore.FilePath);
         Assert.StartsWith("obf:", (string)JObject.Parse(json)["steam:76561198000000011"]["Password"]);
@@ -25,9 +31,7 @@ public class PasswordTests
     [Fact]
     public void Handshake_FillsInOnlyTheRememberedServer()
     {
-        Join(76561198000000021);
-        Game.Handshake();
-        Game.Type("swordfish");
+        TypeFor(76561198000000021, "swordfish");
 
         Game.Handshake();
         Assert.False(Game.Net.PasswordDialogOpen);
@@ -42,9 +46,7 @@ public class PasswordTests
     [Fact]
     public void Error6_ForgetsButOtherErrorsOrTheSettingOffKeep()
     {
-        Join(76561198000000031);
-        Game.Handshake();
-        Game.Type("letmein");
+        TypeFor(76561198000000031, "letmein");
 
         Game.Error(3);
         EasyLoginPlugin.ForgetOnPasswordError.Value = false;
@@ -62,9 +64,7 @@ public class PasswordTests
     [Fact]
     public void Disabled_NeitherStoresNorFillsIn()
     {
-        Join(76561198000000041);
-        Game.Handshake();
-        Game.Type("stored");
+        TypeFor(76561198000000041, "stored");
         EasyLoginPlugin.Enabled.Value = false;
         try
         {
