@@ -32,9 +32,10 @@ internal static class PasswordStore
     {
         // 认不出服务器时 ServerIdentity 已经打过 WARN
         if (id == null) return;
-        records[id.Key] = new Record { Server = id.Describe(), Password = Secret.Protect(password) };
+        string server = id.Describe();
+        records[id.Key] = new Record { Server = server, Password = Secret.Protect(password) };
         Save();
-        EasyLoginPlugin.Log.LogInfo($"已记住 {id.Describe()} 的密码。");
+        EasyLoginPlugin.Log.LogInfo($"已记住 {server} 的密码。");
     }
 
     /// <summary>记住的明文密码；没有记录时返回 null。</summary>
