@@ -78,7 +78,7 @@ internal static class ServerIdentity
         {
             // Only Key is used for matching; this text and ServerName are just for display and
             // logs.
-            string base_ = Kind switch
+            string text = Kind switch
             {
                 "Steam" => $"Steam ID {SteamId}",
                 "PlayFab" => $"跨平台 host {PlayFabId}" + (JoinCode.Length > 0 ? $"（房间码 {JoinCode}）" : ""),
@@ -87,7 +87,7 @@ internal static class ServerIdentity
                 _ => $"未知（{BackendName} 后端，字段都是空的）"
             };
             // 加上世界名、方便人眼分辨；不参与匹配
-            return string.IsNullOrEmpty(ServerName) ? base_ : $"{base_}「{ServerName}」";
+            return string.IsNullOrEmpty(ServerName) ? text : $"{text}「{ServerName}」";
         }
     }
 
