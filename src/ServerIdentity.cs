@@ -173,8 +173,7 @@ internal static class ServerIdentity
     private static string WorldName(ZNet net)
     {
         if (net == null) return "";
-        string w = net.GetWorldName();
-        return w ?? "";
+        return net.GetWorldName() ?? "";
     }
 
     private static string ReadString(FieldInfo f)
